@@ -39,9 +39,7 @@ namespace mtp_test
             {
                 try
                 {
-                    // This clears the static Program.logFilePath, not _logFilePath. The two differ
-                    // only if the logger was built with another path.
-                    File.WriteAllText(Program.logFilePath, "");
+                    File.WriteAllText(_logFilePath, "");
                 }
                 catch (Exception ex)
                 {

@@ -20,8 +20,7 @@ namespace mtp_test
         public const string CysaViaPackagePrefix = "com.CysaVia.Explorer";
 
         /// <summary>
-        /// The log lives on the current user's desktop. FileLogger.Clear writes to this field
-        /// directly, not to the path the logger was built with.
+        /// The log lives on the current user's desktop.
         /// </summary>
         public static string logFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), "mylog.txt");
         public static FileLogger logger = new FileLogger(logFilePath);
@@ -141,9 +140,11 @@ namespace mtp_test
                     }
                     break;
                 case "extract":
-                    // There is no argument count check here, unlike the delete and copy commands.
-                    // Fewer than three arguments throws IndexOutOfRangeException before any device
-                    // work.
+                    if (args.Length != 3)
+                    {
+                        Console.WriteLine("Usage: extract <source> <destination>");
+                        break;
+                    }
                     ExtractFile(device, args[1], args[2]);
                     break;
                 case "deletefile":
@@ -196,9 +197,19 @@ namespace mtp_test
                     GetRootPath(device, true);
                     break;
                 case "check":
+                    if (args.Length != 2)
+                    {
+                        Console.WriteLine("Usage: check <path>");
+                        break;
+                    }
                     CheckFileExists(device, args[1]);
                     break;
                 case "dir":
+                    if (args.Length != 2)
+                    {
+                        Console.WriteLine("Usage: dir <path>");
+                        break;
+                    }
                     CheckDirExists(device, args[1]);
                     break;
                 case "listall":
@@ -207,6 +218,11 @@ namespace mtp_test
                     ListAll(devices);
                     break;
                 case "rename":
+                    if (args.Length != 3)
+                    {
+                        Console.WriteLine("Usage: rename <path> <name>");
+                        break;
+                    }
                     Rename(device, args[1], args[2]);
                     break;
 
@@ -216,9 +232,19 @@ namespace mtp_test
                     BulkListJSONDirectories();
                     break;
                 case "bulkextract":
+                    if (args.Length != 3)
+                    {
+                        Console.WriteLine("Usage: bulkextract <source> <destination>");
+                        break;
+                    }
                     BulkExtractFile(args[1], args[2]);
                     break;
                 case "bulkdeletefile":
+                    if (args.Length != 2)
+                    {
+                        Console.WriteLine("Usage: bulkdeletefile <path>");
+                        break;
+                    }
                     BulkDeleteFile(args[1]);
                     break;
                 case "bulkcheckfolder":
@@ -557,7 +583,7 @@ namespace mtp_test
         }
 
         /// <summary>
-        /// The path is normalized first: lowercased, forward slashes, and storage name rewritten.
+        /// The path is normalized first: forward slashes, and storage name rewritten.
         /// The check therefore depends on the device accepting that form.
         /// </summary>
         public static bool CheckFileExists(MediaDevice device, string path)
@@ -683,11 +709,10 @@ namespace mtp_test
             try
             {
                 logger.Log("Extracting file from device: " + src + " to " + dest);
-                // For a bare file name such as "out.json", GetDirectoryName returns "".
-                // Directory.CreateDirectory("") then throws into the catch, so dest needs a folder
-                // part.
+                // For a bare file name such as "out.json", GetDirectoryName returns "" and the file
+                // goes to the working folder.
                 string directoryPath = Path.GetDirectoryName(dest);
-                if (!Directory.Exists(directoryPath))
+                if (directoryPath != "" && !Directory.Exists(directoryPath))
                 {
                     Directory.CreateDirectory(directoryPath);
                 }
@@ -736,7 +761,7 @@ namespace mtp_test
 
         /// <summary>
         /// Uploads a local file to the device. Both paths go through ValidateAndFixPath, so the
-        /// local source path is lowercased and has its storage names rewritten too.
+        /// local source path has its storage names rewritten too.
         /// </summary>
         public static void CopyFile(MediaDevice device, string src, string dest)
         {
@@ -754,20 +779,20 @@ namespace mtp_test
             logger.Log(String.Join(",", files));
 
 
-            // An existing target is deleted before upload, so the upload writes a new file instead
-            // of colliding with the old one.
-            if (device.FileExists(dest))
-            {
-                logger.Log("Copy File: File already exists");
-                DeleteFile(device, dest);
-            }
-
             try
             {
-                // A missing or locked local source ends in the catch after the old target has
-                // already been deleted.
+                // The source is opened first, so a missing or locked local source ends in the catch
+                // with the old target still in place.
                 using (var fileStream = new FileStream(src, FileMode.Open, FileAccess.Read))
                 {
+                    // An existing target is deleted before upload, so the upload writes a new file
+                    // instead of colliding with the old one.
+                    if (device.FileExists(dest))
+                    {
+                        logger.Log("Copy File: File already exists");
+                        DeleteFile(device, dest);
+                    }
+
                     device.UploadFile(fileStream, dest);
 
                     logger.Log("Copy File: Completed copying file to: " + dest);
@@ -796,8 +821,8 @@ namespace mtp_test
 
         /// <summary>
         /// Rewrites a path into this device's storage naming. Example on a device exposing only
-        /// shared storage: "\Internal storage\Android\data\X" becomes "/internal shared
-        /// storage/android/data/x". The whole path ends up lowercase.
+        /// shared storage: "\Internal storage\Android\data\X" becomes "/Internal shared
+        /// storage/Android/data/X".
         /// </summary>
         private static string ValidateAndFixPath(MediaDevice device, string inputPath)
         {
@@ -812,16 +837,16 @@ namespace mtp_test
             string path = Path.Combine(inputPath.Split(Path.GetInvalidPathChars()));
             if (HasInternal(device))
             {
-                // ToLower runs before Replace, so mixed-case input such as "Internal Shared
-                // Storage" is also caught.
-                path = path.ToLower().Replace("internal shared storage", "internal storage");
+                // The storage name is matched ignoring case, so mixed-case input such as "Internal
+                // Shared Storage" is also caught. The rest of the path keeps its case.
+                path = path.Replace("internal shared storage", "Internal storage", StringComparison.OrdinalIgnoreCase);
             }
             if (HasInternalShared(device))
             {
                 // This runs after the replacement above. If both roots exist, every path ends up
                 // on shared storage. The two replacements cannot loop, because "internal storage"
                 // is not a substring of "internal shared storage".
-                path = path.ToLower().Replace("internal storage", "internal shared storage");
+                path = path.Replace("internal storage", "Internal shared storage", StringComparison.OrdinalIgnoreCase);
             }
 
             path = System.Text.RegularExpressions.Regex.Replace(path, @"[\r\n]+", "");
@@ -962,7 +987,7 @@ namespace mtp_test
 
         /// <summary>
         /// This connects the device as a side effect, so the manufacturer can be read before a
-        /// command runs. Any failure returns null.
+        /// command runs. Any failure returns "", so a device that cannot be read matches nothing.
         /// </summary>
         public static string GetManufacturer(MediaDevice device)
         {
@@ -976,7 +1001,7 @@ namespace mtp_test
             }
             catch (Exception e)
             {
-                return null;
+                return "";
             }
         }
         /// <summary>
@@ -1106,7 +1131,7 @@ namespace mtp_test
                 {
                     logger.Log("Extracting file from device: " + src + " to " + dest);
                     string directoryPath = Path.GetDirectoryName(dest);
-                    if (!Directory.Exists(directoryPath))
+                    if (directoryPath != "" && !Directory.Exists(directoryPath))
                     {
                         Directory.CreateDirectory(directoryPath);
                     }

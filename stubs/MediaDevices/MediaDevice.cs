@@ -1,7 +1,8 @@
 // Stand-in for the MediaDevices package and for the device itself, used off Windows, where there is no
 // Windows Portable Devices. A device is a folder directly in the folder that MEDIADEVICES_ROOT names:
 // device.txt in it holds the device's properties as Name=Value lines, and each folder in it is one storage.
-// Device paths take \ or /, and each name matches the name on disk ignoring case.
+// A device folder with no device.txt refuses to connect. Device paths take \ or /, and each name matches the
+// name on disk ignoring case.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -53,6 +54,10 @@ namespace MediaDevices
 
         public void Connect()
         {
+            if (!File.Exists(Path.Combine(folder, "device.txt")))
+            {
+                throw new IOException("The device did not answer.");
+            }
             IsConnected = true;
         }
 

@@ -6,12 +6,14 @@ using Xunit;
 namespace mtp_test.Tests
 {
     /// <summary>
-    /// Each test has two valid devices, the second made by oppo, which only the bulk commands take, and a printer.
+    /// Each test has two valid devices, the second made by oppo, which only the bulk commands take, between them a
+    /// tablet that refuses to connect, and a printer.
     /// </summary>
     public class BulkTests
     {
-        private static Devices ThreeDevices(params string[] entries) => new Devices()
+        private static Devices FourDevices(params string[] entries) => new Devices()
             .Add("a-quest", "Manufacturer=Oculus", entries)
+            .Add("a-tablet", null, entries)
             .Add("b-phone", "Manufacturer=OPPO", entries)
             .Add("c-printer", "Manufacturer=HP", entries);
 
@@ -20,7 +22,7 @@ namespace mtp_test.Tests
         [Fact]
         public void BulkCheckFolderReportsAndCreatesTheAppFolderOnEachValidDevice()
         {
-            using Devices devices = ThreeDevices(Devices.Shared + "/");
+            using Devices devices = FourDevices(Devices.Shared + "/");
             using JsonDocument json = JsonDocument.Parse(devices.Run("bulkcheckfolder"));
             Assert.Equal(new[] { "a-quest", "b-phone" }, json.RootElement.EnumerateArray().Select(d => d.GetProperty("DeviceId").GetString()));
             Assert.All(json.RootElement.EnumerateArray(), d => Assert.True(d.GetProperty("DirectoryExists").GetBoolean()));
@@ -31,7 +33,7 @@ namespace mtp_test.Tests
         [Fact]
         public void BulkListJsonListsEachValidDevice()
         {
-            using Devices devices = ThreeDevices(Devices.Shared + "/top.json", Devices.App + "/files/save.json");
+            using Devices devices = FourDevices(Devices.Shared + "/top.json", Devices.App + "/files/save.json");
             string output = devices.Run("bulklistjson");
             Assert.Equal(2, Count(output, @"File: \Internal shared storage\top.json"));
             Assert.Equal(2, Count(output, "File: " + Devices.AppPath + @"\files\save.json"));
@@ -40,7 +42,7 @@ namespace mtp_test.Tests
         [Fact]
         public void BulkExtractCopiesFromEachValidDevice()
         {
-            using Devices devices = ThreeDevices(Devices.App + "/save.json");
+            using Devices devices = FourDevices(Devices.App + "/save.json");
             string dest = Path.Combine(devices.Root, "out", "save.json");
             string output = devices.Run("bulkextract", Devices.AppPath + @"\save.json", dest);
             Assert.Equal(2, Count(output, "COPIED: " + Devices.AppPath + @"\save.json TO " + dest));
@@ -51,7 +53,7 @@ namespace mtp_test.Tests
         [Fact]
         public void BulkDeleteFileDeletesOnEachValidDevice()
         {
-            using Devices devices = ThreeDevices(Devices.App + "/save.json");
+            using Devices devices = FourDevices(Devices.App + "/save.json");
             Assert.Equal(2, Count(devices.Run("bulkdeletefile", Devices.AppPath + @"\save.json"), "Deleted successfully"));
             Assert.False(File.Exists(devices.OnDevice("a-quest", Devices.App + "/save.json")));
             Assert.False(File.Exists(devices.OnDevice("b-phone", Devices.App + "/save.json")));

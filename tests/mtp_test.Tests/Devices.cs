@@ -28,13 +28,17 @@ namespace mtp_test.Tests
         public static Devices Quest(params string[] entries) => new Devices().Add("quest", "Manufacturer=Oculus", entries);
 
         /// <summary>
-        /// Makes a device with the given device.txt lines. An entry ending in / is a folder; any other is a file
-        /// that holds its own path from the devices folder, e.g. "quest/Internal shared storage/a.json".
+        /// Makes a device with the given device.txt lines, or with no device.txt, and so refusing to connect, for
+        /// null. An entry ending in / is a folder; any other is a file that holds its own path from the devices
+        /// folder, e.g. "quest/Internal shared storage/a.json".
         /// </summary>
         public Devices Add(string name, string properties, params string[] entries)
         {
             Directory.CreateDirectory(OnDevice(name, ""));
-            File.WriteAllText(OnDevice(name, "device.txt"), properties);
+            if (properties != null)
+            {
+                File.WriteAllText(OnDevice(name, "device.txt"), properties);
+            }
             foreach (string entry in entries)
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(OnDevice(name, entry)));

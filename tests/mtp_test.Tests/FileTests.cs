@@ -19,9 +19,11 @@ namespace mtp_test.Tests
         public void CopyFileReplacesTheDeviceFile()
         {
             using Devices devices = Devices.Quest(Devices.App + "/save.json");
-            // CopyFile lowercases the local path as well, so the file is named by its bare lowercase name.
             File.WriteAllText(Path.Combine(devices.Root, "save.json"), "new save");
             Assert.Equal("Completed\n", devices.Run("copyfile", "save.json", Devices.AppPath + @"\save.json"));
+            Assert.Equal("new save", File.ReadAllText(devices.OnDevice("quest", Devices.App + "/save.json")));
+            // A missing source leaves the device file as it was.
+            Assert.StartsWith("Failed to copy file from: ", devices.Run("copyfile", "missing.json", Devices.AppPath + @"\save.json"));
             Assert.Equal("new save", File.ReadAllText(devices.OnDevice("quest", Devices.App + "/save.json")));
         }
 
@@ -46,7 +48,7 @@ namespace mtp_test.Tests
         {
             using Devices devices = Devices.Quest(Devices.Shared + "/");
             devices.Run("createdirectory", @"\Internal Storage\Android\data\New\Deep");
-            Assert.True(Directory.Exists(devices.OnDevice("quest", Devices.Shared + "/android/data/new/deep")));
+            Assert.True(Directory.Exists(devices.OnDevice("quest", Devices.Shared + "/Android/data/New/Deep")));
         }
 
         [Fact]

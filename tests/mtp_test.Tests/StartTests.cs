@@ -19,8 +19,9 @@ namespace mtp_test.Tests
         {
             using Devices devices = new Devices();
             Assert.Equal("no devices found!\n", devices.Run("listjson"));
-            // oppo passes only IsValid, which the bulk commands use.
-            devices.Add("a-printer", "Manufacturer=HP", Devices.Shared + "/printer.json")
+            // oppo passes only IsValid, which the bulk commands use. A device that refuses to connect matches nothing.
+            devices.Add("0-locked", null, Devices.Shared + "/locked.json")
+                .Add("a-printer", "Manufacturer=HP", Devices.Shared + "/printer.json")
                 .Add("b-phone", "Manufacturer=OPPO", Devices.Shared + "/oppo.json");
             Assert.Equal("no android / oculus device found!\n", devices.Run("listjson"));
             Assert.Contains("no android / oculus device found!", File.ReadAllText(devices.Log));
