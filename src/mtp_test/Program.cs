@@ -269,8 +269,6 @@ namespace mtp_test
         /// </summary>
         private static void ListAll(IEnumerable<MediaDevice> devices)
         {
-            // This variable is never used.
-            string data = "";
             foreach (MediaDevice d in devices)
             {
                 Console.WriteLine("---");
@@ -676,10 +674,9 @@ namespace mtp_test
             try
             {
                 logger.Log("Delete Directory: Deleting directory at: " + path);
-                List<string> files = new List<string>();
                 // The list is taken before deleting, so removals do not disturb the enumeration.
                 // Each entry is checked again before it is deleted.
-                files = device.EnumerateFiles(path).ToList();
+                List<string> files = device.EnumerateFiles(path).ToList();
                 logger.Log("Num files to delete in directory:" + path + " " + files.Count);
                 foreach (string f in files)
                 {
